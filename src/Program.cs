@@ -87,8 +87,8 @@ namespace ServerTest
                     if(message.Contains("search"))
                     {
                         // Takes the text after the first colon; a message with "search" but no
-                        // colon throws here, and any further colons cut the needle short.
-                        var search = message.Split(':')[1];
+                        // colon throws here.
+                        var search = message.Split(new[] { ':' }, 2)[1];
                         StringFilter filter = new StringFilter();
                         filter.Needle = search;
                         filter.WholeWord = false;
