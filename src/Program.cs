@@ -77,17 +77,16 @@ namespace ServerTest
             {
                 socket.OnOpen = () =>
                 {
-                    allSockets.Add(socket);
+                    lock(allSockets) allSockets.Add(socket);
                     socket.Send(command.Serialize());
                 };
-                socket.OnClose = () => allSockets.Remove(socket);
+                socket.OnClose = () => { lock(allSockets) allSockets.Remove(socket); };
                 socket.OnMessage = message =>
                 {
                     
-                    if(message.Contains("search"))
+                    if(message.Contains("search") && message.Contains(':'))
                     {
-                        // Takes the text after the first colon; a message with "search" but no
-                        // colon throws here.
+                        // Takes the text after the first colon.
                         var search = message.Split(new[] { ':' }, 2)[1];
                         StringFilter filter = new StringFilter();
                         filter.Needle = search;
@@ -99,7 +98,7 @@ namespace ServerTest
                         Project filteredProject = p.Filter(filter,true);
                         // Iterates a copy so an OnOpen or OnClose on another connection cannot
                         // change the list mid-loop.
-                        foreach( var s in allSockets.ToList())
+                        lock(allSockets) foreach( var s in allSockets.ToList())
                         {
                             s.Send(new Command<Project>(filteredProject,"data").Serialize());
                         }

@@ -49,13 +49,13 @@ public class ServerTests : IDisposable
     {
         var a = await Connect();
         var b = await Connect();
-        var failing = await Connect();
-        await Send(failing, "hello");
-        await Send(failing, "search");
-        await Assert.ThrowsAsync<WebSocketException>(() => Receive(failing));
+        var third = await Connect();
+        await Send(third, "hello");
+        await Send(third, "search");
         await Send(a, @"search:P:\DEMO\te");
         Assert.Equal(Found, await Receive(a));
         Assert.Equal(Found, await Receive(b));
+        Assert.Equal(Found, await Receive(third));
     }
 
     [Fact]
