@@ -32,7 +32,6 @@ namespace ServerTest
             MemoryStream ms = new MemoryStream();
             DataContractJsonSerializer serializer =
                 new DataContractJsonSerializer(typeof(Command<T>));
-           var settings = new DataContractJsonSerializerSettings();
           
             serializer.WriteObject(ms, this);
             var result = System.Text.Encoding.UTF8.GetString(ms.ToArray());
@@ -112,7 +111,7 @@ namespace ServerTest
 
             // Blocks the main thread so the server keeps running; any console line ends the
             // program.
-            string input = Console.ReadLine();
+            Console.ReadLine();
         }
 
     }
